@@ -1,0 +1,27 @@
+namespace TRANSFER_FTP_PATH.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://reports.example/reimsweb/Infrastructure/InfrastructureServices/DwBulkReport" +
+            "GenerationService.asmx")]
+        public string TRANSFER_FTP_PATH_DWReports_DwBulkReportGenerationService {
+            get {
+                return ((string)(this["TRANSFER_FTP_PATH_DWReports_DwBulkReportGenerationService"]));
+            }
+        }
+    }
+}

@@ -37,6 +37,11 @@ namespace TRANSFER_FTP_PATH
                 {
                     pgm.ReportGenerate(dtReportList);
                 }
+                DataTable dtConsolidateReportList = pgm.GetConsolidateReportList();
+                if (dtConsolidateReportList.Rows.Count > 0)
+                {
+                    pgm.ConsolidateReportGenerate(dtConsolidateReportList);
+                }
             }
 
             catch (Exception ex)
@@ -243,7 +248,7 @@ namespace TRANSFER_FTP_PATH
 
                                             filepath = apppath + "\\ReportFiles\\";
                                             ReportStatus(filepath + ":" + fName + ":" + OUINSTANCE + ":" + FleetNo);                                                
-                                            docatt_webservice(filepath, fName, OUINSTANCE, FleetNo);
+                                            docatt_webservice(filepath, fName + ".txt", OUINSTANCE, FleetNo);
                                         }
                                         // REPORT_NAME from the reply is ignored. For
                                         // "Fleet_Mar_2021.pdf", @filename gets "Fleet_Mar_2021"

@@ -25,7 +25,8 @@ namespace Stubs
     /// <summary>
     /// The reports of batch B with flag F (R or C) are the files in the folder F/B of the reports
     /// folder. A file "name.error" is a failed report "name" whose error text is the file's
-    /// content, a file "name.pending" one not done yet, and any other file a finished report.
+    /// content, a file "name.pending" one not done yet, and any other file a finished report, whose
+    /// ERROR_LOG is empty.
     /// </summary>
     public class ReportServiceStandIn : IDwBulkReportGenerationService
     {
@@ -50,7 +51,7 @@ namespace Stubs
                     new XElement("FILE_NAME", name),
                     new XElement("BULK_REPORT_ID", batch),
                     new XElement("REPORT_NAME", Path.GetFileNameWithoutExtension(name)),
-                    new XElement("ERROR_LOG", status == "failed" ? File.ReadAllText(file).Trim() : "-"),
+                    new XElement("ERROR_LOG", status == "failed" ? File.ReadAllText(file).Trim() : ""),
                     new XElement(flag == "C" ? "SCHEDULE_STATUS" : "STATUS", status)));
             }
             return reply.ToString();

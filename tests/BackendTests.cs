@@ -8,9 +8,10 @@ using GARMETRO.DocAth.Helper;
 using Xunit;
 
 /// <summary>
-/// Starts the stand-ins with data.sql and the sample reports, with one more consolidated batch
-/// (202) whose file name cannot be split, and runs the batch program once from a copy of its build
-/// in a folder that the upload account can read.
+/// Starts the stand-ins with data.sql and the sample reports, with a second book in consolidated
+/// batch 201 and one more consolidated batch (202) whose file name cannot be split, and runs the
+/// batch program once from a copy of its build in a folder that the upload account can read, with
+/// one pooled database connection, so that a connection the run leaves open stops it.
 /// </summary>
 public class StandIns : IDisposable
 {
@@ -27,6 +28,7 @@ public class StandIns : IDisposable
         App = Path.Combine(Work, "app");
         Directory.CreateDirectory(Path.Combine(App, "ReportFiles"));
         Run("cp", "-r " + Path.Combine(bin, "../../../../stubs/sample/reports") + " " + reports, bin);
+        File.WriteAllText(Path.Combine(reports, "C", "201", "FLEET3_Jul_2021_Book.pdf"), "%PDF");
         Directory.CreateDirectory(Path.Combine(reports, "C", "202"));
         File.WriteAllText(Path.Combine(reports, "C", "202", "Book.pdf"), "%PDF");
         if (Directory.Exists(Share)) Directory.Delete(Share, true);
@@ -41,6 +43,8 @@ public class StandIns : IDisposable
 
         foreach (string file in new[] { "TRANSFER_FTP_PATH.exe", "TRANSFER_FTP_PATH.exe.config", "GarmetroDocAthHelper.dll", "libadvapi32.so", "libkernel32.so" })
             File.Copy(Path.Combine(bin, file), Path.Combine(App, file));
+        string config = Path.Combine(App, "TRANSFER_FTP_PATH.exe.config");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("Password=reliability", "Password=reliability;Max Pool Size=1;Connect Timeout=5"));
         Run("mono", "TRANSFER_FTP_PATH.exe", App);
     }
 
@@ -103,8 +107,8 @@ public class BackendTests : IClassFixture<StandIns>
     public void ConsolidatedRunRecordsTheBookWithFleetMonthAndYearFromItsFileName()
     {
         Assert.True(File.Exists(Path.Combine(standIns.App, "ReportFiles", "FLEET2_Jun_2021_Book.pdf")));
-        Assert.Equal(new[] { "FLEET2|Jun|2021|201|1|Fleet book|CO|FLEET2_Jun_2021_Book.pdf" },
-            StandIns.Query("SELECT FLEET, REPORT_MONTH, REPORT_YEAR, BATCHID, VERSIONNO, REPORTNAME, REPORTSTATUS, REPORTOUTPUTFILENAME FROM BASARA_RPTCONSOLIDATE_STATUS"));
+        Assert.Equal(new[] { "FLEET2|Jun|2021|201|1|Fleet book|CO|FLEET2_Jun_2021_Book.pdf", "FLEET3|Jul|2021|201|1|Fleet book|CO|FLEET3_Jul_2021_Book.pdf" },
+            StandIns.Query("SELECT FLEET, REPORT_MONTH, REPORT_YEAR, BATCHID, VERSIONNO, REPORTNAME, REPORTSTATUS, REPORTOUTPUTFILENAME FROM BASARA_RPTCONSOLIDATE_STATUS ORDER BY FLEET"));
     }
 
     [Fact]

@@ -607,10 +607,11 @@ namespace GARMETRO.DocAth.Helper
                             {
                                 // Order matters. Revert first, then clear the flag so Writelog
                                 // writes to the file again, then flush the buffered lines under
-                                // the original identity.
+                                // the original identity and empty the buffer for the next upload.
                                 undoImpersonation();
                                 IsImpersonated = false;
                                 Writelog(ErrMsg, _logEnabled);
+                                ErrMsg = string.Empty;
                             }
                         }
                         else
@@ -767,10 +768,12 @@ namespace GARMETRO.DocAth.Helper
 
                         if (impersonationContext != null)
                         {
-                            // Both handles are closed once the impersonation is in effect. The
-                            // failure path below closes whichever of them was opened.
+                            // Both handles and the identity are released once the impersonation
+                            // is in effect. The failure path below closes whichever handle was
+                            // opened.
                             CloseHandle(token);
                             CloseHandle(tokenDuplicate);
+                            tempWindowsIdentity.Dispose();
                             return true;
                          }
                     }

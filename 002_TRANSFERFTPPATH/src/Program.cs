@@ -195,7 +195,8 @@ namespace TRANSFER_FTP_PATH
                                 {
                                     RptOutputFilename = "";
                                     // An empty element has no child node, so Item(0) is null and
-                                    // InnerText throws; every element read below must hold text.
+                                    // InnerText throws; every element read below but ERROR_LOG
+                                    // must hold text.
                                     string sstatus = ReportStatuses[m].ChildNodes.Item(0).InnerText.Trim();
 
                                     // Pending entries get no file, no upload and no database
@@ -206,9 +207,9 @@ namespace TRANSFER_FTP_PATH
                                         string FileName = FileNames[m].ChildNodes.Item(0).InnerText.Trim();
                                         string sBatchID = BulkReportID[m].ChildNodes.Item(0).InnerText.Trim();
                                         string RptName = ReportName[m].ChildNodes.Item(0).InnerText.Trim();
-                                        // ERROR_LOG is read for successful entries too, so it must
-                                        // be present in each of them.
-                                        string sErrorLogMessage = sErrorLog[m].ChildNodes.Item(0).InnerText.Trim();
+                                        // ERROR_LOG is read for successful entries too; an empty
+                                        // or missing one reads as an empty message.
+                                        string sErrorLogMessage = sErrorLog[m] == null ? "" : sErrorLog[m].InnerText.Trim();
 
                                         if (sstatus.ToLower() == "success")
                                         {
@@ -252,7 +253,7 @@ namespace TRANSFER_FTP_PATH
                                         }
                                         // REPORT_NAME from the reply is ignored. For
                                         // "Fleet_Mar_2021.pdf", @filename gets "Fleet_Mar_2021"
-                                        // and @report_name gets "Fleet_Mar_2021.xls".
+                                        // and @report_name gets "Fleet_Mar_2021.pdf".
                                         RptName = FileName.Substring(0,FileName.Length-4);
 
                                         // The record is written after the upload, and upload
@@ -273,7 +274,7 @@ namespace TRANSFER_FTP_PATH
                                         rpt_com.Parameters.Add("@reportfor_month", SqlDbType.VarChar).Value = sReportMonth;
                                         rpt_com.Parameters.Add("@reportfor_year", SqlDbType.VarChar).Value = iYear;
                                         rpt_com.Parameters.Add("@filename", SqlDbType.VarChar).Value = RptName;
-                                        rpt_com.Parameters.Add("@report_name", SqlDbType.VarChar).Value = RptName + ".xls";
+                                        rpt_com.Parameters.Add("@report_name", SqlDbType.VarChar).Value = RptName + FileName.Substring(FileName.Length - 4);
                                         // The full name with its extension goes here; @errormsg is
                                         // empty for successful entries and holds ERROR_LOG for the
                                         // rest.
@@ -435,6 +436,7 @@ namespace TRANSFER_FTP_PATH
                                         rpt_com.Parameters.Add("@ReportFileName", SqlDbType.VarChar).Value = "";
                                         rpt_com.Parameters.Add("@ReportGroupID", SqlDbType.VarChar).Value = "";                                            
                                         rpt_com.ExecuteNonQuery();
+                                        con.Close();
                                     }
                                 }
                             }
@@ -611,9 +613,10 @@ namespace TRANSFER_FTP_PATH
                 int intBufferLength = 2048;
                 byte[] arrFileBuffer = new byte[intBufferLength];
                 int intreadBytes;
+                Stream reqStrm = null;
                 try
                 {
-                    Stream reqStrm = objFTPRequest.GetRequestStream();
+                    reqStrm = objFTPRequest.GetRequestStream();
                     intreadBytes = oFileStream.Read(arrFileBuffer, 0, intBufferLength);
                     while (intreadBytes != 0)
                     {
@@ -638,9 +641,15 @@ namespace TRANSFER_FTP_PATH
                     ErrorLog(ex);
                     flag = false;
                 }
+                finally
+                {
+                    if (reqStrm != null) reqStrm.Close();
+                    oFileStream.Close();
+                }
 
                 FtpWebResponse response = (FtpWebResponse)objFTPRequest.GetResponse();
                 string sRspnStatus = response.StatusDescription;
+                response.Close();
                 if (sRspnStatus == "sucess")
                 {
                     flag = true;

@@ -4,7 +4,7 @@
 set -eu
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-program=$PWD/002_TRANSFERFTPPATH/bin/Debug/net48
+program=$PWD/TRANSFER_FTP_PATH/bin/Debug/net48
 database=/tmp/basra-sample.db
 # The share \\tmp\basra_share\reports of the sample config: nothing creates it, and the upload
 # account (nobody) must be able to write to it.

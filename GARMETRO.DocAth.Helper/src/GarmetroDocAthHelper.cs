@@ -187,10 +187,10 @@ namespace GARMETRO.DocAth.Helper
 
         #endregion Fields and Properties
 
-        private string ErrMsg = string.Empty;
+        private string bufferedLog = string.Empty;
         /// <summary>
-        /// While true, Writelog buffers into ErrMsg instead of writing the file. DocNetworkShare
-        /// flushes the buffer after impersonation ends.
+        /// While true, Writelog buffers into bufferedLog instead of writing the file.
+        /// DocNetworkShare flushes the buffer after impersonation ends.
         /// </summary>
         protected bool IsImpersonated = false;
 
@@ -251,7 +251,7 @@ namespace GARMETRO.DocAth.Helper
                     // web-service path.
                     cmd.Parameters.Add(new SqlParameter("@ctxt_ouinstance", this.Ouid));
                     cmd.Parameters.Add(new SqlParameter("@ctxt_user", this.User));
-                    cmd.Parameters.Add(new SqlParameter("@ctxt_language", (object)1));
+                    cmd.Parameters.Add(new SqlParameter("@ctxt_language", 1));
                     cmd.Parameters.Add(new SqlParameter("@ctxt_service", "Int_docath_get_configservice"));
                     cmd.Parameters.Add(new SqlParameter("@ctxt_component", "basdocath"));
                     cmd.Parameters.Add(new SqlParameter("@ctxt_docath_component", Component));
@@ -466,7 +466,7 @@ namespace GARMETRO.DocAth.Helper
         }
        
         private bool DocNetworkShare(string UserName, string Password, string SrcPath, string SrcFileName,
-                                        string DestPath, string DestFileName, string OverwriteOptions, FileTransferType TansType)
+                                        string DestPath, string DestFileName, string OverwriteOptions, FileTransferType TransType)
         {
             bool bStatus = false;
             bool createDir = false;
@@ -479,7 +479,7 @@ namespace GARMETRO.DocAth.Helper
                 Password = string.IsNullOrEmpty(Password) ? null : Password;
                 SrcPath = System.IO.Path.Combine(SrcPath, SrcFileName);
                 Writelog("  SrcPath value : " + SrcPath, _logEnabled);
-                if (TansType == FileTransferType.Upload)
+                if (TransType == FileTransferType.Upload)
                 {
                     if (!IsFilePathValid(SrcPath))
                     {
@@ -489,7 +489,6 @@ namespace GARMETRO.DocAth.Helper
                     // and the method returns false.
                     if (DestPath.StartsWith(@"\\"))
                     {
-                        string finalDestPath = "";
                         string validateOPRes="";
                         Writelog("  Full user name : " + UserName, _logEnabled);
                         // A name without a backslash gives IndexOf -1 and Substring throws
@@ -610,8 +609,8 @@ namespace GARMETRO.DocAth.Helper
                                 // the original identity and empty the buffer for the next upload.
                                 undoImpersonation();
                                 IsImpersonated = false;
-                                Writelog(ErrMsg, _logEnabled);
-                                ErrMsg = string.Empty;
+                                Writelog(bufferedLog, _logEnabled);
+                                bufferedLog = string.Empty;
                             }
                         }
                         else
@@ -660,7 +659,7 @@ namespace GARMETRO.DocAth.Helper
             // than four parts throws IndexOutOfRangeException.
             string strRootPath = @"\\";
             string[] strSplitTemp = strNWPath.Split('\\');
-            isContainsSubFolder = strSplitTemp.Length > 5 ? true : false;
+            isContainsSubFolder = strSplitTemp.Length > 5;
             for (int cntr = 2; cntr <= 3; cntr++)
             {
                 strRootPath += strSplitTemp[cntr] + '\\';
@@ -795,9 +794,9 @@ namespace GARMETRO.DocAth.Helper
         }
 
         //write log
-        private void Writelog(string Message, bool loggEnabled)
+        private void Writelog(string Message, bool logEnabled)
         {
-            if (loggEnabled)
+            if (logEnabled)
             {
                 if (!IsImpersonated)
                 {
@@ -807,7 +806,7 @@ namespace GARMETRO.DocAth.Helper
                 }
                 else
                 {
-                    ErrMsg = ErrMsg + Message + Environment.NewLine;
+                    bufferedLog = bufferedLog + Message + Environment.NewLine;
                 }
             }
         }

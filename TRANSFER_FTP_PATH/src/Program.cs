@@ -67,7 +67,7 @@ namespace TRANSFER_FTP_PATH
             string sReportFileName = string.Empty;
             string sService = string.Empty;
             string UserID = string.Empty;
-            string RptOutputFilename = string.Empty;
+            string sErrorMessage = string.Empty;
             string filepath = "";
 
             int iLanguageID = 0;
@@ -83,7 +83,7 @@ namespace TRANSFER_FTP_PATH
                     ReportMonth = "";
                     sService = "";
                     UserID = "";
-                    RptOutputFilename = "";
+                    sErrorMessage = "";
                     sReportFileName = "";
                     // A batch is skipped only when it matches the row just before it, so rows for
                     // one batch are handled once only if they are adjacent. The row that triggers
@@ -163,13 +163,13 @@ namespace TRANSFER_FTP_PATH
                             DwReports.DwBulkReportGenerationService objAsyncReport = new DwReports.DwBulkReportGenerationService();
                             // Values are concatenated without escaping, so sHostName and batchId
                             // must not contain XML markup characters.
-                            string inputXml1 = "<INPUTXML><USER_ID>admin</USER_ID><ROLE_NAME>admin</ROLE_NAME><LANG_ID>1</LANG_ID><OU_ID>2</OU_ID><SEGMENT_CODE></SEGMENT_CODE><PARTNER_NAME/><HOST_NAME>" + sHostName + "</HOST_NAME><BULK_REPORT_ID>" + batchId + "</BULK_REPORT_ID><REPORT_FLAG>R</REPORT_FLAG><CUSTOMER_NAME></CUSTOMER_NAME></INPUTXML>";
+                            string inputXml = "<INPUTXML><USER_ID>admin</USER_ID><ROLE_NAME>admin</ROLE_NAME><LANG_ID>1</LANG_ID><OU_ID>2</OU_ID><SEGMENT_CODE></SEGMENT_CODE><PARTNER_NAME/><HOST_NAME>" + sHostName + "</HOST_NAME><BULK_REPORT_ID>" + batchId + "</BULK_REPORT_ID><REPORT_FLAG>R</REPORT_FLAG><CUSTOMER_NAME></CUSTOMER_NAME></INPUTXML>";
 
                             ReportStatus(" ");
                             ReportStatus("Report Input batch ID xml");
-                            ReportStatus(inputXml1);
+                            ReportStatus(inputXml);
 
-                            string status = objAsyncReport.fetchAsyncBulkReport(inputXml1);
+                            string status = objAsyncReport.fetchAsyncBulkReport(inputXml);
 
                             ReportStatus(" ");
                             ReportStatus("Report Output Status xml");
@@ -193,7 +193,7 @@ namespace TRANSFER_FTP_PATH
                                 XmlNodeList sErrorLog = doc.GetElementsByTagName("ERROR_LOG");
                                 for (int m = 0; m < ReportStatuses.Count; m++)
                                 {
-                                    RptOutputFilename = "";
+                                    sErrorMessage = "";
                                     // An empty element has no child node, so Item(0) is null and
                                     // InnerText throws; every element read below but ERROR_LOG
                                     // must hold text.
@@ -221,14 +221,14 @@ namespace TRANSFER_FTP_PATH
                                             // When FILE_PATH contains neither ".pdf" nor ".xls",
                                             // nothing is downloaded and an empty folder is passed
                                             // to the upload.
-                                            filepath = download1(sFileLoc, FileName);
+                                            filepath = DownloadReport(sFileLoc, FileName);
                                             ReportStatus(filepath + ":" + FileName + ":" + OUINSTANCE + ":" + FleetNo);                                                
                                             docatt_webservice(filepath, FileName, OUINSTANCE, FleetNo);
                                         }
                                         else
                                         {
                                             sstatus = "E";
-                                            RptOutputFilename = sErrorLogMessage;
+                                            sErrorMessage = sErrorLogMessage;
                                             // Assumes a three-letter extension;
                                             // "Fleet_Mar_2021.pdf" becomes "Fleet_Mar_2021". A
                                             // name shorter than four characters throws.
@@ -243,7 +243,7 @@ namespace TRANSFER_FTP_PATH
                                             {
                                                 // StreamWriter without the append flag replaces any
                                                 // earlier text file of the same name.
-                                                logFile.WriteLine(RptOutputFilename);
+                                                logFile.WriteLine(sErrorMessage);
                                                 logFile.Close();
                                             }
 
@@ -279,7 +279,7 @@ namespace TRANSFER_FTP_PATH
                                         // empty for successful entries and holds ERROR_LOG for the
                                         // rest.
                                         rpt_com.Parameters.Add("@RptOutputFileName", SqlDbType.VarChar).Value = FileName;
-                                        rpt_com.Parameters.Add("@errormsg", SqlDbType.VarChar).Value = RptOutputFilename;
+                                        rpt_com.Parameters.Add("@errormsg", SqlDbType.VarChar).Value = sErrorMessage;
                                         rpt_com.ExecuteNonQuery();
                                         con.Close();
                                     }
@@ -358,15 +358,15 @@ namespace TRANSFER_FTP_PATH
                                 iReport_book_versionno = Convert.ToInt32(dtReportList.Rows[i]["rbkgen_repbook_verno"].ToString());
                             }                                
                             DwReports.DwBulkReportGenerationService objAsyncReport = new DwReports.DwBulkReportGenerationService();
-                            string inputXml1 = "<INPUTXML><LANG_ID>1</LANG_ID><BULK_REPORT_ID>" + batchId + "</BULK_REPORT_ID><REPORT_FLAG>C</REPORT_FLAG><CUSTOMER_NAME></CUSTOMER_NAME></INPUTXML>";
+                            string inputXml = "<INPUTXML><LANG_ID>1</LANG_ID><BULK_REPORT_ID>" + batchId + "</BULK_REPORT_ID><REPORT_FLAG>C</REPORT_FLAG><CUSTOMER_NAME></CUSTOMER_NAME></INPUTXML>";
                             // From here batchId holds the reply XML, not the batch ID.
-                            batchId = objAsyncReport.fetchAsyncBulkReport(inputXml1);
+                            batchId = objAsyncReport.fetchAsyncBulkReport(inputXml);
 
                             ReportStatus(" ");
                             ReportStatus("Consolidation Report Batch ID - " + batchId);
 
                             ReportStatus("Consolidation Report Input batch ID xml");
-                            ReportStatus(inputXml1);
+                            ReportStatus(inputXml);
 
                             ReportStatus(" ");
                             ReportStatus("Consolidation Report Output Status xml");
@@ -379,9 +379,7 @@ namespace TRANSFER_FTP_PATH
                                 doc.LoadXml(batchId);
                                 XmlNodeList Files = doc.GetElementsByTagName("FILE_PATH");
                                 XmlNodeList FileNames = doc.GetElementsByTagName("FILE_NAME");
-                                // Inside this block the name ReportStatus means this list, so the
-                                // logging method can only be reached as this.ReportStatus.
-                                XmlNodeList ReportStatus = doc.GetElementsByTagName("SCHEDULE_STATUS");
+                                XmlNodeList ReportStatuses = doc.GetElementsByTagName("SCHEDULE_STATUS");
                                 XmlNodeList BulkReportID = doc.GetElementsByTagName("BULK_REPORT_ID");
                                 // Driven by the FILE_PATH count; entries with an empty FILE_PATH
                                 // are skipped, and the other lists are indexed in parallel.
@@ -391,7 +389,7 @@ namespace TRANSFER_FTP_PATH
                                     {
                                         string sFileLoc = Files[m].ChildNodes.Item(0).InnerText.Trim();
                                         string FileName = FileNames[m].ChildNodes.Item(0).InnerText.Trim();
-                                        string sstatus = ReportStatus[m].ChildNodes.Item(0).InnerText.Trim();
+                                        string sstatus = ReportStatuses[m].ChildNodes.Item(0).InnerText.Trim();
                                         string sBatchID = BulkReportID[m].ChildNodes.Item(0).InnerText.Trim();
                                         
                                         if (sstatus.ToLower() == "success")
@@ -406,16 +404,15 @@ namespace TRANSFER_FTP_PATH
                                         // The download runs whatever the status is; the returned
                                         // folder is not used, and nothing is uploaded on this
                                         // path.
-                                        download1(sFileLoc, FileName);
-                                        string splitFileName= FileName.ToString();
+                                        DownloadReport(sFileLoc, FileName);
                                         // The name must split on '_' into at least three parts
                                         // with a numeric third part. "FLEET1_Mar_2021_Book.pdf"
                                         // gives fleet "FLEET1", month "Mar" and year 2021. A fleet
                                         // name containing '_' shifts the parts.
-                                        string[] strFileName = splitFileName.Split('_');
-                                        sFleetName = strFileName[0].ToString();
-                                        ReportMonth = strFileName[1].ToString();
-                                        iYear = Convert.ToInt32(strFileName[2].ToString());
+                                        string[] fileNameParts = FileName.Split('_');
+                                        sFleetName = fileNameParts[0];
+                                        ReportMonth = fileNameParts[1];
+                                        iYear = Convert.ToInt32(fileNameParts[2]);
 
                                         SqlConnection con = new SqlConnection(sconn);
                                         con.Open();
@@ -489,19 +486,19 @@ namespace TRANSFER_FTP_PATH
         /// Returns the ReportFiles folder with a trailing backslash, not the file path, or an empty
         /// string when nothing was downloaded.
         /// </summary>
-        public string download1(string outputpdf, string sFileName)
+        public string DownloadReport(string reportUrl, string sFileName)
         {
-            string method1FilePath = "";
+            string saveFilePath = "";
             string filepath = "";
 
             // The match is case-sensitive and can fall anywhere in the string, so ".PDF" does not
             // match while ".xlsx" does.
-            if ((outputpdf.IndexOf(".pdf") != -1) || (outputpdf.IndexOf(".xls") != -1))
+            if ((reportUrl.IndexOf(".pdf") != -1) || (reportUrl.IndexOf(".xls") != -1))
             {
                 string apppath = System.Windows.Forms.Application.StartupPath;
-                method1FilePath = ReportFilePath(apppath, sFileName);
+                saveFilePath = ReportFilePath(apppath, sFileName);
                 filepath = apppath + "\\ReportFiles\\";
-                Download(outputpdf, method1FilePath);
+                Download(reportUrl, saveFilePath);
 
                 return filepath;
             }
@@ -569,7 +566,7 @@ namespace TRANSFER_FTP_PATH
                 }
                 else
                 {
-                    ftpfilpath = ftpfilpath += "/";
+                    ftpfilpath += "/";
                 }
 
 
@@ -676,7 +673,7 @@ namespace TRANSFER_FTP_PATH
                 request.Method = WebRequestMethods.Ftp.PrintWorkingDirectory;
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
             }
-            catch (WebException ex)
+            catch (WebException)
             {
                 IsExists = false;
             }
